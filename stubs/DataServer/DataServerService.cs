@@ -31,11 +31,20 @@ namespace DataServer
         public static void Main(string[] args)
         {
             Password = args[1];
-            ServiceHost host = new ServiceHost(typeof(DataServerService));
-            host.AddServiceEndpoint(typeof(IDataServerContract), new NetTcpBinding(SecurityMode.None), args[0]);
-            host.Open();
+            Open(args[0]);
             Console.WriteLine("Servidor de datos escuchando en " + args[0]);
             Thread.Sleep(Timeout.Infinite);
+        }
+
+        /// <summary>
+        /// Hosts the service over net.tcp, without security, at the given address.
+        /// </summary>
+        public static ServiceHost Open(string address)
+        {
+            ServiceHost host = new ServiceHost(typeof(DataServerService));
+            host.AddServiceEndpoint(typeof(IDataServerContract), new NetTcpBinding(SecurityMode.None), address);
+            host.Open();
+            return host;
         }
 
         /// <summary>
@@ -75,6 +84,7 @@ namespace DataServer
         {
             Check(ProviderName);
             RecsOut = Params.Length;
+            // Like a server that reads the command, a null CommandText fails here.
             return string.Join(";", new object[] { CommandText.Trim() }.Concat(Params));
         }
 

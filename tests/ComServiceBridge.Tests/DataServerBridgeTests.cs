@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Threading;
 using ComServiceBridge;
-using ComServiceBridge.ServiceReference;
 using DataServer;
 using Xunit;
 
@@ -40,9 +39,7 @@ namespace ComServiceBridge.Tests
 
         private void StartHost()
         {
-            host = new ServiceHost(typeof(DataServerService));
-            host.AddServiceEndpoint(typeof(IDataServerContract), new NetTcpBinding(SecurityMode.None), address);
-            host.Open();
+            host = DataServerService.Open(address);
         }
 
         private void RestartHost()
