@@ -62,7 +62,9 @@ namespace ComServiceBridge
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the previous one.
+            // The previous channel, if any, is aborted before it is replaced.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IDataServerContract>(valueA, valueB).Channel;
         }
 
@@ -98,14 +100,12 @@ namespace ComServiceBridge
                 else
                     return oResult;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
+                // The server may already have applied the delta, so it is not resent: the session
+                // is rebuilt and the timeout reported.
                 InicializaServer();
-                object oResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (oResult == null)
-                    return System.DBNull.Value;
-                else
-                    return oResult;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -539,8 +539,8 @@ namespace ComServiceBridge
 
             try
             {
-                // On a retry the input is cast again and the statement is sent a second time,
-                // after the reconnect and the replayed login.
+                // On a retry after a lost connection the input is cast again and the statement is
+                // sent a second time, after the reconnect and the replayed login.
                 myParams = (object[])pDataIN;
                 oResult = com.EjecutarSQL(myParams, out myOut, out pStError);
                 pDataOUT = myOut;
@@ -558,13 +558,12 @@ namespace ComServiceBridge
                 pDataOUT = myOut;
                 return oResult;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
+                // The server may already have run the statement, so it is not resent: the session
+                // is rebuilt and the timeout reported.
                 InicializaServer();
-                myParams = (object[])pDataIN;
-                oResult = com.EjecutarSQL(myParams, out myOut, out pStError);
-                pDataOUT = myOut;
-                return oResult;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -225,10 +225,14 @@ namespace ComServiceBridge.Tests
             string error;
             RestartHost();
             Assert.Equal("SELECT;01", appServer.AS_GetRecords("prv", -1, out recsOut, 0, "SELECT", ref parameters, ref ownerData));
+            // A timed-out statement or delta may already have run: the session is rebuilt, but the
+            // call is reported, not resent.
             RestartHost();
+            Assert.EndsWith(Expired, Assert.Throws<COMException>(() => bridge.EjecutarSQL(new object[] { "SELECT" }, out dataOut, out error)).Message);
             Assert.Equal(0, bridge.EjecutarSQL(new object[] { "SELECT" }, out dataOut, out error));
             Assert.Equal(new object[] { "SELECT" }, dataOut);
             RestartHost();
+            Assert.EndsWith(Expired, Assert.Throws<COMException>(() => appServer.AS_ApplyUpdates("prv", "delta", 0, out errorCount, ref ownerData)).Message);
             Assert.Equal("delta", appServer.AS_ApplyUpdates("prv", "delta", 0, out errorCount, ref ownerData));
         }
 
