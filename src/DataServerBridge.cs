@@ -32,8 +32,8 @@ namespace ComServiceBridge
         /// Connection arguments kept by Set_Appserver so InicializaServer can rebuild the channel
         /// with the same values.
         /// </summary>
-        private string g_valueA = null;
-        private string g_valueB = null;
+        private string g_endpointConfigurationName = null;
+        private string g_remoteAddress = null;
 
         /// <summary>
         /// Text appended to the exception type name when a call fails on timeout or on a lost
@@ -53,19 +53,19 @@ namespace ComServiceBridge
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_endpointConfigurationName, g_remoteAddress);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String endpointConfigurationName, String remoteAddress)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_endpointConfigurationName = endpointConfigurationName;
+            g_remoteAddress = remoteAddress;
             // The previous channel, if any, is aborted before it is replaced.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IDataServerContract>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IDataServerContract>(endpointConfigurationName, remoteAddress).Channel;
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace ComServiceBridge
         /// <summary>
         /// Must be called first. It stores the two values that reconnects reuse.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string endpointConfigurationName, string remoteAddress);
         /// <summary>
         /// A return value of 1 means login failed. p_data_in must be an object[].
         /// </summary>
