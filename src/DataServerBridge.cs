@@ -20,7 +20,7 @@ namespace ComServiceBridge
         /// Channel built by Set_Appserver. Every call dereferences it, so Set_Appserver must run
         /// before any other member.
         /// </summary>
-        private IDataServerContract com;
+        private IDataServerContract channel;
 
         /// <summary>
         /// Login input kept by ProgramLogin so InicializaServer can log in again after a reconnect.
@@ -63,9 +63,9 @@ namespace ComServiceBridge
             g_endpointConfigurationName = endpointConfigurationName;
             g_remoteAddress = remoteAddress;
             // The previous channel, if any, is aborted before it is replaced.
-            if (com != null)
-                ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IDataServerContract>(endpointConfigurationName, remoteAddress).Channel;
+            if (channel != null)
+                ((IClientChannel)channel).Abort();
+            channel = new ServiceWrapper<IDataServerContract>(endpointConfigurationName, remoteAddress).Channel;
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace ComServiceBridge
         {
             try
             {
-                object oResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object oResult = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull so COM callers receive an empty variant
                 // rather than a null reference.
                 if (oResult == null)
@@ -94,7 +94,7 @@ namespace ComServiceBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                object oResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object oResult = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (oResult == null)
                     return System.DBNull.Value;
                 else
@@ -143,7 +143,7 @@ namespace ComServiceBridge
 
             try
             {
-                object oResult = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref myParams, ref OwnerData);
+                object oResult = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref myParams, ref OwnerData);
                 // Params is reset to "" for the caller. Whatever the service returns in myParams
                 // is not passed back.
                 Params = "";
@@ -159,7 +159,7 @@ namespace ComServiceBridge
 
                 // myParams was already sent once. On retry, the ref array from the failed attempt
                 // is resent as it stands.
-                object oResult = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref myParams, ref OwnerData);
+                object oResult = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref myParams, ref OwnerData);
                 Params = "";
                 return oResult;
 
@@ -167,7 +167,7 @@ namespace ComServiceBridge
             catch (TimeoutException)
             {
                 InicializaServer();
-                object oResult = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref myParams, ref OwnerData);
+                object oResult = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref myParams, ref OwnerData);
                 Params = "";
                 return oResult;
             }
@@ -194,7 +194,7 @@ namespace ComServiceBridge
             }
             try
             {
-                return com.AS_DataRequest(ProviderName, myParams);
+                return channel.AS_DataRequest(ProviderName, myParams);
             }
             catch (FaultException ex)
             {
@@ -205,7 +205,7 @@ namespace ComServiceBridge
                 // Only a lost connection is retried here. A timeout is reported to the caller with
                 // the session-expired text.
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, myParams);
+                return channel.AS_DataRequest(ProviderName, myParams);
             }
             catch (TimeoutException ex)
             {
@@ -221,7 +221,7 @@ namespace ComServiceBridge
         {
             try
             {
-                return com.AS_GetProviderNames();
+                return channel.AS_GetProviderNames();
             }
             catch (FaultException ex)
             {
@@ -230,7 +230,7 @@ namespace ComServiceBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetProviderNames();
+                return channel.AS_GetProviderNames();
             }
             catch (TimeoutException ex)
             {
@@ -246,7 +246,7 @@ namespace ComServiceBridge
         {
             try
             {
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -255,7 +255,7 @@ namespace ComServiceBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -271,7 +271,7 @@ namespace ComServiceBridge
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -280,7 +280,7 @@ namespace ComServiceBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -300,7 +300,7 @@ namespace ComServiceBridge
         {
             try
             {
-                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                channel.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -331,7 +331,7 @@ namespace ComServiceBridge
                 // surface as a COMException.
                 object[] pdata_in = (object[])p_data_in;
                 object[] pdata_out;
-                int oResult = com.ProgramLogin(pdata_in, out pdata_out, out p_txtError);
+                int oResult = channel.ProgramLogin(pdata_in, out pdata_out, out p_txtError);
                 p_data_out = (Object)pdata_out;
                 return oResult;
             }
@@ -379,7 +379,7 @@ namespace ComServiceBridge
             try
             {
                 object[] pdata_out;
-                int oResult = com.Generic(myParams, out pdata_out);
+                int oResult = channel.Generic(myParams, out pdata_out);
                 pDataOUT = (Object)pdata_out;
                 return oResult;
             }
@@ -405,7 +405,7 @@ namespace ComServiceBridge
         {
             try
             {
-                return com.BuscarFechaServidor();
+                return channel.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -431,7 +431,7 @@ namespace ComServiceBridge
         {
             try
             {
-                com.ActualizarSalidas(pStCodProg);
+                channel.ActualizarSalidas(pStCodProg);
             }
             catch (FaultException ex)
             {
@@ -459,7 +459,7 @@ namespace ComServiceBridge
                 // reaches the caller as a COMException.
                 object[] arrPrograma = (object[])pArrPrograma;
                 object[] oResult;
-                com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out oResult);
+                channel.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out oResult);
                 pDataOUT = (Object)oResult;
             }
             catch (FaultException ex)
@@ -485,7 +485,7 @@ namespace ComServiceBridge
             try
             {
                 object[] myParams = (object[])pDataIN;
-                int oResult = com.GenerarRMT(myParams);
+                int oResult = channel.GenerarRMT(myParams);
                 return oResult;
             }
             catch (FaultException ex)
@@ -511,7 +511,7 @@ namespace ComServiceBridge
             try
             {
                 object[] myParams = (object[])pDataIN;
-                com.AsignaEmpresa(myParams);
+                channel.AsignaEmpresa(myParams);
             }
             catch (FaultException ex)
             {
@@ -542,7 +542,7 @@ namespace ComServiceBridge
                 // On a retry after a lost connection the input is cast again and the statement is
                 // sent a second time, after the reconnect and the replayed login.
                 myParams = (object[])pDataIN;
-                oResult = com.EjecutarSQL(myParams, out myOut, out pStError);
+                oResult = channel.EjecutarSQL(myParams, out myOut, out pStError);
                 pDataOUT = myOut;
                 return oResult;
             }
@@ -554,7 +554,7 @@ namespace ComServiceBridge
             {
                 InicializaServer();
                 myParams = (object[])pDataIN;
-                oResult = com.EjecutarSQL(myParams, out myOut, out pStError);
+                oResult = channel.EjecutarSQL(myParams, out myOut, out pStError);
                 pDataOUT = myOut;
                 return oResult;
             }
@@ -586,14 +586,14 @@ namespace ComServiceBridge
         /// </summary>
         public void Dispose()
         {
-            if (com != null)
+            if (channel != null)
             {
                 // The channel proxy also implements IClientChannel, which supplies State, Abort
                 // and Close.
-                if (((IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
-                    ((IClientChannel)com).Abort();
+                if (((IClientChannel)channel).State == System.ServiceModel.CommunicationState.Faulted)
+                    ((IClientChannel)channel).Abort();
                 else
-                    ((IClientChannel)com).Close();
+                    ((IClientChannel)channel).Close();
             }
         }
 
