@@ -131,7 +131,7 @@ namespace ComServiceBridge
                 Params = "";
             }
             object[] myParams;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 myParams = (object[])Params;
             }
@@ -332,7 +332,7 @@ namespace ComServiceBridge
                 object[] pdata_in = (object[])p_data_in;
                 object[] pdata_out;
                 int oResult = channel.ProgramLogin(pdata_in, out pdata_out, out p_txtError);
-                p_data_out = (Object)pdata_out;
+                p_data_out = pdata_out;
                 return oResult;
             }
             catch (FaultException ex)
@@ -344,14 +344,14 @@ namespace ComServiceBridge
                 // Connection trouble during login is reported through the return value and
                 // p_txtError rather than as an exception. p_data_out is set to the boxed integer
                 // 0, not to an array.
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
 
                 return 0;
             }
             catch (TimeoutException ex)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 0;
             }
@@ -380,7 +380,7 @@ namespace ComServiceBridge
             {
                 object[] pdata_out;
                 int oResult = channel.Generic(myParams, out pdata_out);
-                pDataOUT = (Object)pdata_out;
+                pDataOUT = pdata_out;
                 return oResult;
             }
             catch (FaultException ex)
@@ -460,7 +460,7 @@ namespace ComServiceBridge
                 object[] arrPrograma = (object[])pArrPrograma;
                 object[] oResult;
                 channel.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out oResult);
-                pDataOUT = (Object)oResult;
+                pDataOUT = oResult;
             }
             catch (FaultException ex)
             {
@@ -485,8 +485,7 @@ namespace ComServiceBridge
             try
             {
                 object[] myParams = (object[])pDataIN;
-                int oResult = channel.GenerarRMT(myParams);
-                return oResult;
+                return channel.GenerarRMT(myParams);
             }
             catch (FaultException ex)
             {
