@@ -21,8 +21,8 @@ namespace ComServiceBridge
         int GenerarRMT(Object pDataIN);
         void AsignaEmpresa(Object pDataIN);
         /// <summary>
-        /// pDataIN must be an object[]. After a lost connection or a timeout, the call is sent once
-        /// more.
+        /// pDataIN must be an object[]. After a lost connection the call is sent once more; after a
+        /// timeout it is not, and the timeout is reported.
         /// </summary>
         int EjecutarSQL(Object pDataIN, out Object pDataOUT, out String pStError);
     }
